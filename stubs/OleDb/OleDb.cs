@@ -49,7 +49,7 @@ namespace System.Data.OleDb
             for (int i = 0; i < names.Count; i++)
             {
                 object value = Parameters[i].Value;
-                call.Parameters.AddWithValue(names[i], value is char ? value.ToString() : value ?? DBNull.Value);
+                call.Parameters.AddWithValue(names[i], value ?? DBNull.Value);
             }
             return call;
         }
