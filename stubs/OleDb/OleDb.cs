@@ -48,8 +48,7 @@ namespace System.Data.OleDb
             call.CommandTimeout = CommandTimeout;
             for (int i = 0; i < names.Count; i++)
             {
-                object value = Parameters[i].Value;
-                call.Parameters.AddWithValue(names[i], value ?? DBNull.Value);
+                call.Parameters.AddWithValue(names[i], Parameters[i].Value ?? DBNull.Value);
             }
             return call;
         }

@@ -22,7 +22,7 @@ namespace AutoSyncronization.Tests
         }
 
         // Posts the form back with these fields and, of the shown terminals, the CheckBox1 of these rows ticked (1 is the first).
-        public SitePage Post(Dictionary<string, string> fields, params int[] tickedRows)
+        SitePage Post(Dictionary<string, string> fields, params int[] tickedRows)
         {
             var form = new Dictionary<string, string>();
             foreach (Match hidden in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\"[^>]* value=\"([^\"]*)\""))
