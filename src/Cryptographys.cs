@@ -55,7 +55,7 @@ namespace AutoSyncronization
             }
             catch (Exception ex)
             {
-                return string.Empty;
+                throw;
             }
         }
     }

@@ -115,7 +115,7 @@ namespace AutoSyncronization
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "Alert", "alert('Connection String Error');", true);
                 WriteErrorToEventLog(EventsAttendanceSyncServicelog, "GetTerminalDetails_Sync(Proc_TA_SelectTerminalDetails);Error No:1376;Type=A;TerminalID=0;UserGroupName=Superadmin;Error : " + ex.ToString());
             }
-            return dsShift.Tables[0];
+            return dsShift.Tables.Count > 0 ? dsShift.Tables[0] : new DataTable();
         }
         public static void WriteErrorToEventLog(string applicationName, string msg)
         {
@@ -251,7 +251,7 @@ namespace AutoSyncronization
                 Console.WriteLine("postData:" + postData);
 
                 string contentType = "application/json";
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
@@ -276,9 +276,11 @@ namespace AutoSyncronization
 
                 }
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "Alert", "alert('Device Syncronization its Completed');", true);
+                return "success";
             }
             catch (Exception e)
             {
+                WriteErrorToEventLog(EventsAttendanceSyncServicelog, "syncEmployeesWithBiostarDevicesUsingAPI(); Error:" + e.ToString());
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "Alert", "alert('Device Syncronization is not Completed');", true);
             }
             return "error";
@@ -344,7 +346,7 @@ namespace AutoSyncronization
             {
                 WriteErrorToEventLog(EventsAttendanceSyncServicelog, "GetBiostar_APIDetails; Error : " + ex.ToString());
             }
-            return dsUsers.Tables[0];
+            return dsUsers.Tables.Count > 0 ? dsUsers.Tables[0] : new DataTable();
         }
         public string GetSessionID(string Username, string Password, string APIURL)
         {
@@ -353,7 +355,7 @@ namespace AutoSyncronization
                 string contentType = "application/json";
                 string postData = "{ \"User\": { \"login_id\": \"" + Username + "\", \"password\": \"" + Password + "\" }}";
 
-                ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(ValidateServerCertificate);
+                ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
