@@ -69,7 +69,7 @@ namespace AutoSyncronization
             }
 
         }
-        private void GetSyncronaizationDevive()
+        private void GetSyncronizationDevice()
         {
             DataTable dtDevice = new DataTable();
             dtDevice = GetTerminalDetailsInTC_Sync();
@@ -87,7 +87,7 @@ namespace AutoSyncronization
 
         public DataTable GetTerminalDetailsInTC_Sync()
         {
-            DataSet dsShift = new DataSet();
+            DataSet dsTerminal = new DataSet();
             try
             {
                 string getOutMsg = string.Empty;
@@ -103,19 +103,19 @@ namespace AutoSyncronization
                 ParamUserGroupName.OleDbType = OleDbType.VarChar;
                 ParamUserGroupName.Size = 50;
 
-                OleDbParameter[] ShiftParam = new OleDbParameter[3];
-                ShiftParam[0] = ParamType;
-                ShiftParam[1] = ParamTerminalID;
-                ShiftParam[2] = ParamUserGroupName;
+                OleDbParameter[] TerminalParam = new OleDbParameter[3];
+                TerminalParam[0] = ParamType;
+                TerminalParam[1] = ParamTerminalID;
+                TerminalParam[2] = ParamUserGroupName;
 
-                dsShift = objDatafunction.SelectDatas(ShiftParam, "Proc_TA_SelectTerminalDetails");
+                dsTerminal = objDatafunction.SelectDatas(TerminalParam, "Proc_TA_SelectTerminalDetails");
             }
             catch (Exception ex)
             {
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "Alert", "alert('Connection String Error');", true);
                 WriteErrorToEventLog(EventsAttendanceSyncServicelog, "GetTerminalDetails_Sync(Proc_TA_SelectTerminalDetails);Error No:1376;Type=A;TerminalID=0;UserGroupName=Superadmin;Error : " + ex.ToString());
             }
-            return dsShift.Tables.Count > 0 ? dsShift.Tables[0] : new DataTable();
+            return dsTerminal.Tables.Count > 0 ? dsTerminal.Tables[0] : new DataTable();
         }
         public static void WriteErrorToEventLog(string applicationName, string msg)
         {
@@ -134,37 +134,37 @@ namespace AutoSyncronization
         {
             SelectBindValue();
         }
-        public DataSet SelectedTerminal(string str)
+        public DataSet SelectedTerminal(string terminalIDs)
         {
-            OleDbParameter ParamTerminalID = new OleDbParameter("@TerminalID", str);
+            OleDbParameter ParamTerminalID = new OleDbParameter("@TerminalID", terminalIDs);
 
             ParamTerminalID.OleDbType = OleDbType.VarChar;
 
-            OleDbParameter[] ParamFilterShiftGroup = new OleDbParameter[1];
-            ParamFilterShiftGroup[0] = ParamTerminalID;
-            DataSet dsSelectShift = new DataSet();
+            OleDbParameter[] SelectedTerminalParam = new OleDbParameter[1];
+            SelectedTerminalParam[0] = ParamTerminalID;
+            DataSet dsSelectedTerminal = new DataSet();
             try
             {
-                dsSelectShift = objDatafunction.SelectDatas(ParamFilterShiftGroup, "Proc_TA_SelectedTerminal");
+                dsSelectedTerminal = objDatafunction.SelectDatas(SelectedTerminalParam, "Proc_TA_SelectedTerminal");
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            return dsSelectShift;
+            return dsSelectedTerminal;
         }
         protected void SelectBindValue()
         {
             List<string> dt = ViewState["SelectedRow"] as List<string>;
             string result = string.Join(",", dt);
 
-            DataSet ds1 = SelectedTerminal(result);
-            if (ds1.Tables[0].Rows.Count == 0)
+            DataSet dsSelected = SelectedTerminal(result);
+            if (dsSelected.Tables[0].Rows.Count == 0)
             {
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "Alert", "alert('Please Select Devices');", true);
                 return;
             }
-            gvSelected.DataSource = ds1;
+            gvSelected.DataSource = dsSelected;
             gvSelected.DataBind();
         }
         protected void btnSyncDevice_onclick(object sender, EventArgs e)
@@ -185,10 +185,10 @@ namespace AutoSyncronization
 
             DataTable Dt_Device = new DataTable();
             Dt_Device.Columns.Add("Terminal_ReaderID", typeof(string));
-            foreach (GridViewRow gv in gvSelected.Rows)
+            foreach (GridViewRow gridrow in gvSelected.Rows)
             {
                 Dt_Device.NewRow();
-                string ID = gv.Cells[0].Text;
+                string ID = gridrow.Cells[0].Text;
                 Dt_Device.Rows.Add(ID);
             }
             if (Dt_Device.Rows.Count == 0)
@@ -314,7 +314,7 @@ namespace AutoSyncronization
             ViewState["SelectedRow"] = dt;
 
             gvTerminal.PageIndex = e.NewPageIndex;
-            GetSyncronaizationDevive();
+            GetSyncronizationDevice();
         }
         public DataTable GetBiostar_APIDetails(int isMainAPI)
         {
@@ -404,9 +404,9 @@ namespace AutoSyncronization
 
             if (ViewState["CheckBoxArray"] != null)
             {
-                ArrayList seletedcell = (ArrayList)ViewState["CheckBoxArray"];
+                ArrayList selectedCells = (ArrayList)ViewState["CheckBoxArray"];
                 string headercell = "chkAll-" + gvTerminal.PageIndex;
-                if (seletedcell.IndexOf(headercell) != -1)
+                if (selectedCells.IndexOf(headercell) != -1)
                 {
                     CheckBox chkheader = (CheckBox)gvTerminal.HeaderRow.Cells[0].FindControl("chkAll");
                     chkheader.Checked = true;
@@ -416,7 +416,7 @@ namespace AutoSyncronization
                 {
                     if (gvTerminal.Rows[count].RowType == DataControlRowType.DataRow)
                     {
-                        if (seletedcell.IndexOf(headercell) != -1)
+                        if (selectedCells.IndexOf(headercell) != -1)
                         {
                             CheckBox chk = (CheckBox)gvTerminal.Rows[count].Cells[0].FindControl("CheckBox1");
                             chk.Checked = true;
@@ -425,7 +425,7 @@ namespace AutoSyncronization
                         else
                         {
                             int indexvalue = ((gvTerminal.PageSize * gvTerminal.PageIndex) + (count + 1));
-                            if (seletedcell.IndexOf(indexvalue) != -1)
+                            if (selectedCells.IndexOf(indexvalue) != -1)
                             {
                                 CheckBox chk = (CheckBox)gvTerminal.Rows[count].Cells[0].FindControl("CheckBox1");
                                 chk.Checked = true;
