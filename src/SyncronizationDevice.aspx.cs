@@ -71,8 +71,7 @@ namespace AutoSyncronization
         }
         private void GetSyncronizationDevice()
         {
-            DataTable dtDevice = new DataTable();
-            dtDevice = GetTerminalDetailsInTC_Sync();
+            DataTable dtDevice = GetTerminalDetailsInTC_Sync();
             if (dtDevice.Rows.Count > 0)
             {
                 gvTerminal.DataSource = dtDevice;
@@ -90,9 +89,6 @@ namespace AutoSyncronization
             DataSet dsTerminal = new DataSet();
             try
             {
-                string getOutMsg = string.Empty;
-
-
                 OleDbParameter ParamType = new OleDbParameter("@Type", "A");
                 ParamType.OleDbType = OleDbType.Char;
 
@@ -187,9 +183,7 @@ namespace AutoSyncronization
             Dt_Device.Columns.Add("Terminal_ReaderID", typeof(string));
             foreach (GridViewRow gridrow in gvSelected.Rows)
             {
-                Dt_Device.NewRow();
-                string ID = gridrow.Cells[0].Text;
-                Dt_Device.Rows.Add(ID);
+                Dt_Device.Rows.Add(gridrow.Cells[0].Text);
             }
             if (Dt_Device.Rows.Count == 0)
             {
@@ -223,14 +217,13 @@ namespace AutoSyncronization
                 int count = 0;
                 if (dtdevice.Rows.Count > 0)
                 {
-                    string jsondata = "";
                     count = dtdevice.Rows.Count;
-                    jsondata = "{ \"DeviceCollection\": { \"total\": \"" + count + "\"";
+                    string jsondata = "{ \"DeviceCollection\": { \"total\": \"" + count + "\"";
                     jsondata = jsondata + ", \"rows\": [";
                     for (int i = 0; i < dtdevice.Rows.Count; i++)
                     {
                         jsondata = jsondata + "{ \"id\": \"" + dtdevice.Rows[i]["Terminal_ReaderID"].ToString() + "\" }";
-                        if (!(i == count - 1))
+                        if (i != count - 1)
                             jsondata = jsondata + ",";
                     }
                     jsondata = jsondata + "]}}";
@@ -321,8 +314,6 @@ namespace AutoSyncronization
             DataSet dsUsers = new DataSet();
             try
             {
-                string getOutMsg = string.Empty;
-
                 OleDbParameter Paramtag = new OleDbParameter("@tag", 'S');
                 OleDbParameter ParamAPIID = new OleDbParameter("@APIID", string.Empty);
                 OleDbParameter ParamAPIURL = new OleDbParameter("@APIURL", string.Empty);
@@ -370,7 +361,6 @@ namespace AutoSyncronization
                 requestStream.Close();
 
                 HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
-                HttpStatusCode statusCode = response.StatusCode;
                 string sessionID = response.GetResponseHeader("bs-session-id");
                 httpWebRequest.Abort();
                 return sessionID;
