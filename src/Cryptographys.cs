@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -20,17 +19,16 @@ namespace AutoSyncronization
             byte[] inputByteArray = new byte[stringToDecrypt.Length];
             try
             {
-                key = System.Text.Encoding.UTF8.GetBytes(sEncryptionKey.Substring(0, 8));
+                key = Encoding.UTF8.GetBytes(sEncryptionKey.Substring(0, 8));
                 DESCryptoServiceProvider des = new DESCryptoServiceProvider();
                 inputByteArray = Convert.FromBase64String(stringToDecrypt);
                 MemoryStream ms = new MemoryStream();
                 CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, IV), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
-                Encoding encoding = Encoding.UTF8;
-                return encoding.GetString(ms.ToArray());
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return string.Empty;
             }
@@ -41,22 +39,14 @@ namespace AutoSyncronization
             byte[] key = { };
             byte[] IV = { 10, 20, 30, 40, 50, 60, 70, 80 };
 
-            try
-            {
-                key = System.Text.Encoding.UTF8.GetBytes(sEncryptionKey.Substring(0, 8));
-                DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-                byte[] inputByteArray;
-                inputByteArray = System.Text.Encoding.UTF8.GetBytes(stringToEncrypt);
-                MemoryStream ms = new MemoryStream();
-                CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, IV), CryptoStreamMode.Write);
-                cs.Write(inputByteArray, 0, inputByteArray.Length);
-                cs.FlushFinalBlock();
-                return Convert.ToBase64String(ms.ToArray());
-            }
-            catch (Exception ex)
-            {
-                throw;
-            }
+            key = Encoding.UTF8.GetBytes(sEncryptionKey.Substring(0, 8));
+            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+            byte[] inputByteArray = Encoding.UTF8.GetBytes(stringToEncrypt);
+            MemoryStream ms = new MemoryStream();
+            CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, IV), CryptoStreamMode.Write);
+            cs.Write(inputByteArray, 0, inputByteArray.Length);
+            cs.FlushFinalBlock();
+            return Convert.ToBase64String(ms.ToArray());
         }
     }
 }

@@ -1,7 +1,3 @@
-using System.Data.SqlClient;
-using System.Net.Security;
-using System.Security.Cryptography;
-
 namespace AutoSyncronization
 {
     class EventFile
